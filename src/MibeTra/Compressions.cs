@@ -31,11 +31,7 @@ namespace MibeTra
 		static Compressions()
 		{
 			// Storm의 존재를 검사하고 호출 메소드 작성
-			string MPQPath = My.MyProject.Application.Info.DirectoryPath + @"\";
-			if(Environment.Is64BitProcess)
-			{
-				return ;
-			}
+			string MPQPath = My.MyProject.Application.Info.DirectoryPath + Path.DirectorySeparatorChar;
 			bool tStorm = false; 
 			if (File.Exists(MPQPath + "Storm.dll")){
 				try
@@ -157,12 +153,12 @@ namespace MibeTra
 		
 		public static bool CheckWave(Compression Comp)
 		{
-			return ((uint) (Comp & (Compression.WaveMono | Compression.WaveMono2 | Compression.WaveStreo))).Equals(0) == false;
+			return ((uint) (Comp & (Compression.WaveMono | Compression.WaveStreo))).Equals(0) == false;
 		}
 		
 		public static bool CheckCompress(Flags FileFlags)
 		{
-			return ((uint) (FileFlags & (Flags.CompLZMA | Flags.CompPKWare))).Equals(0) == false;
+			return ((uint) (FileFlags & (Flags.Compressed | Flags.Imploded))).Equals(0) == false;
 		}
 	}
 }

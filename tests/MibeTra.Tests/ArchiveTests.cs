@@ -1,0 +1,63 @@
+using System.IO;
+using Xunit;
+
+namespace MibeTra.Tests
+{
+	// 새 MPQ 만들기, 저장, 열기
+	public class ArchiveTests
+	{
+		[Fact]
+		public void CompressedAndEncryptedFilesReadBackAfterSaveAndOpen()
+		{
+			string Path = System.IO.Path.GetTempFileName();
+			File.Delete(Path);
+			TkMPQ MPQ = new TkMPQ(64);
+			MPQ.WriteFile("a.txt", Data.Text(3000, "a"), Flags.Compressed);
+			MPQ.WriteFile("dir\\b.txt", Data.Text(3000, "b"), Flags.Imploded | Flags.Encrypted);
+			MPQ.WriteFile("c.txt", Data.Text(50, "c"), Flags.Compressed | Flags.Encrypted | Flags.ModKey, Compression.Huffman, Locale.Korean);
+			MPQ.SaveMPQ(Path);
+
+			TkMPQ Opened = new TkMPQ(Path);
+			Assert.Equal(3, Opened.FileCount);
+			Assert.Equal(new FileInfo(Path).Length, Opened.ArchiveSize);
+			Assert.Equal(Data.Text(3000, "a"), Opened.GetFile("a.txt").ToArray());
+			Assert.Equal(Data.Text(3000, "b"), Opened.GetFile("dir\\b.txt").ToArray());
+			Assert.Equal(Data.Text(50, "c"), Opened.GetFile("c.txt", Locale.Korean).ToArray());
+			Assert.InRange(Opened.GetFile("a.txt").CompSize, 1, Data.Text(3000, "a").Length - 1);
+			File.Delete(Path);
+		}
+
+		[Fact]
+		public void OpenRejectsAStreamWithoutAnArchive()
+		{
+			Assert.Throws<IOException>(() => new TkMPQ(new MemoryStream(new byte[100])));
+		}
+
+		[Fact]
+		public void WriterStreamWritesSeeksAndReads()
+		{
+			TkMPQ MPQ = new TkMPQ(16);
+			byte[] Bytes = Data.Text(2000);
+			MPQWriter Writer = MPQ.CreateFile("w.txt", Flags.Compressed);
+			Writer.Write(Bytes, 0, 5000);
+			Writer.Write(Bytes, 5000, Bytes.Length - 5000);
+			Assert.Equal(Bytes.Length, Writer.Length);
+			Writer.Seek(4090, SeekOrigin.Begin);
+			Writer.Write(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 0, 10);
+			System.Array.Copy(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, 0, Bytes, 4090, 10);
+			Assert.Equal(Bytes, Writer.ToArray());
+
+			byte[] Part = new byte[20];
+			Writer.Seek(4085, SeekOrigin.Begin);
+			Assert.Equal(20, Writer.Read(Part, 0, 20));
+			Assert.Equal(Bytes[4085..4105], Part);
+
+			Writer.SetLength(6000);
+			MemoryStream Copy = new MemoryStream();
+			Writer.WriteTo(Copy);
+			Assert.Equal(Bytes[..6000], Copy.ToArray());
+			Writer.Close();
+			Assert.Equal(Bytes[..6000], Data.Reopen(MPQ).GetFile("w.txt").ToArray());
+		}
+	}
+}
