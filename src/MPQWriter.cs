@@ -46,7 +46,7 @@ namespace MibeTra
 			{
 				uint fileKey = this.GetFileKey(FileOffset);
 				int[] array = new int[checked(this.Sections.Count + 1)];
-				int num = checked(array.Length * 4);
+				int num = Compressions.CheckCompress(this.Flags) ? checked(array.Length * 4) : 0;
 				Stream.SetLength((long)checked(FileOffset + this.CompSize));
 				Stream.Position = (long)checked(FileOffset + num);
 				int num2 = checked(this.Sections.Count - 1);
@@ -68,6 +68,10 @@ namespace MibeTra
 					num += array2.Length;
 				}
 				GC.Collect();
+				if (!Compressions.CheckCompress(this.Flags))
+				{
+					return;
+				}
 				Stream.Position = (long)checked(FileOffset);
 				array[this.Sections.Count] = num;
 				byte[] array3 = (byte[])Array.CreateInstance(typeof(byte), array.Length * 4);
@@ -164,7 +168,7 @@ namespace MibeTra
 				}
 				else
 				{
-					int num = checked((this.Sections.Count + 1) * 4);
+					int num = Compressions.CheckCompress(this.Flags) ? checked((this.Sections.Count + 1) * 4) : 0;
 					int num2 = checked(this.Sections.Count - 1);
 					for (int i = 0; i <= num2; i++)
 					{
@@ -429,7 +433,12 @@ namespace MibeTra
 		public override void SetLength(long value)
 		{
 			bool closed = this.Closed;
-			if (!closed)
+			if (!closed && !Compressions.CheckCompress(this.Flags))
+			{
+				this.Sections[0].SetLength(value);
+				this.FileLast = checked((int)value);
+			}
+			else if (!closed)
 			{
 				int num = this.OffsetLength(checked((int)value));
 				checked
@@ -489,6 +498,7 @@ namespace MibeTra
 						{
 							this.Sections[0].Position = this.Position;
 							result = this.Sections[0].Read(buffer, offset, count);
+							this.Position += (long)result;
 						}
 						else
 						{
@@ -534,6 +544,8 @@ namespace MibeTra
 						{
 							this.Sections[0].Position = this.Position;
 							this.Sections[0].Write(buffer, offset, count);
+							this.Position += (long)count;
+							this.FileLast = (int)this.Sections[0].Length;
 						}
 						else
 						{
