@@ -307,9 +307,9 @@ namespace MibeTra {
 
 			Stream.Position = SectionOffset;
 			FileData.WriteTo(Stream);
-			HashPos = (int)Stream.Position;
+			HashPos = (int)Stream.Position - SectionOffset;
 			MPQTables.SetHashTable(Writer, HashTables);
-			BlockPos = (int)Stream.Position;
+			BlockPos = (int)Stream.Position - SectionOffset;
 			MPQTables.SetBlockTable(Writer, BlockTables);
 
 			Stream.Position = SectionOffset;

@@ -28,6 +28,29 @@ namespace MibeTra.Tests
 		}
 
 		[Fact]
+		public void SavingAgainIntoAPrefixedFileKeepsThePrefix()
+		{
+			string Path = System.IO.Path.GetTempFileName();
+			byte[] Prefix = new byte[512];
+			System.Text.Encoding.ASCII.GetBytes("HM3W").CopyTo(Prefix, 0);
+			File.WriteAllBytes(Path, Prefix);
+			TkMPQ MPQ = new TkMPQ(16);
+			MPQ.WriteFile("a.txt", Data.Text(500), Flags.Compressed);
+			MPQ.SaveMPQ(Path);
+			MPQ = new TkMPQ(Path);
+			MPQ.WriteFile("b.txt", Data.Text(50), Flags.Exists);
+			MPQ.SaveMPQ(Path);
+
+			byte[] Saved = File.ReadAllBytes(Path);
+			Assert.Equal(Prefix, Saved[..512]);
+			Assert.Equal("MPQ\x1a", System.Text.Encoding.ASCII.GetString(Saved, 512, 4));
+			MPQ = new TkMPQ(Path);
+			Assert.Equal(Data.Text(500), MPQ.GetFile("a.txt").ToArray());
+			Assert.Equal(Data.Text(50), MPQ.GetFile("b.txt").ToArray());
+			File.Delete(Path);
+		}
+
+		[Fact]
 		public void OpenRejectsAStreamWithoutAnArchive()
 		{
 			Assert.Throws<IOException>(() => new TkMPQ(new MemoryStream(new byte[100])));
