@@ -627,7 +627,7 @@ namespace MibeTra {
 			{
 				int tempLoopVar_To = HashTables.Length - 1;
 				for (HBIndex = 0; HBIndex <= tempLoopVar_To; HBIndex++) {
-					if (HashTables[unchecked(((Offset + HBIndex) % HashTables.Length))].BlockTable == -1)
+					if (HashTables[unchecked(((Offset + HBIndex) % HashTables.Length))].BlockTable is -1 or -2)
 						break;
 				}
 			}
@@ -664,11 +664,11 @@ namespace MibeTra {
 			HashData = HashTables[HashIndex];
 			HashData.NameA = Encryption.HashString(NewName, Encryption.HashType.Hash_Name_A);
 			HashData.NameB = Encryption.HashString(NewName, Encryption.HashType.Hash_Name_B);
-			HashTables[HashIndex].BlockTable = -1;
+			HashTables[HashIndex].BlockTable = -2;
 			{
 				int tempLoopVar_To = HashTables.Length - 1;
 				for (i = 0; i <= tempLoopVar_To; i++) {
-					if (HashTables[unchecked(((Offset + i) % HashTables.Length))].BlockTable == -1)
+					if (HashTables[unchecked(((Offset + i) % HashTables.Length))].BlockTable is -1 or -2)
 						break;
 				}
 			}
