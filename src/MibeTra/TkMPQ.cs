@@ -450,7 +450,7 @@ namespace MibeTra {
 				for (int i = tempLoopVar_I; i <= tempLoopVar_To; i++) {
 					if (HashTables.Length > HashIndex[i] && HashTables[HashIndex[i]].BlockTable != -1 && HashTables[HashIndex[i]].BlockTable != -2 && BlockTables.Length > HashTables[HashIndex[i]].BlockIndex) {
 						Offset = HashIndexOf(HashTables[HashIndex[i]], HashARay, HashBRay);
-						FileNames[i] = Offset == -1 ? FileNamer(i) : FileList[Offset];
+						FileNames[i] = Offset == -1 ? FileNamer(HashIndex[i]) : FileList[Offset];
 					}
 				}
 			}

@@ -44,6 +44,8 @@ namespace MibeTra.Tests
 			Assert.Equal(2, Names.Count(Name => Name == "(listfile)"));
 			int Unknown = System.Array.FindIndex(Names, Name => Name.StartsWith("Unkowns\\File "));
 			Assert.Equal(MPQ.FindFile("dir\\secret.bin"), Indices[Unknown]);
+			Assert.Equal(((MPQReader)MPQ.GetFileByIndex(Indices[Unknown])).FileName, Names[Unknown]);
+			Assert.Contains(MPQ.GetFiles(ListFile.ToArray()), Reader => Reader.FileName == Names[Unknown]);
 		}
 
 		[Fact]
