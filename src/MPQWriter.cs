@@ -47,7 +47,6 @@ namespace MibeTra
 				uint fileKey = this.GetFileKey(FileOffset);
 				int[] array = new int[checked(this.Sections.Count + 1)];
 				int num = Compressions.CheckCompress(this.Flags) ? checked(array.Length * 4) : 0;
-				Stream.SetLength((long)checked(FileOffset + this.CompSize));
 				Stream.Position = (long)checked(FileOffset + num);
 				int num2 = checked(this.Sections.Count - 1);
 				for (int i = 0; i <= num2; i++)
@@ -593,7 +592,7 @@ namespace MibeTra
 
 		protected int SectionSize;
 
-		protected int FileLast;
+		protected internal int FileLast;
 
 		private long _Position;
 	}

@@ -688,7 +688,9 @@ namespace MibeTra {
 			output.AutoFlush = false;
 			output.Sections.Clear();
 			output.Sections.AddRange(Stream.Sections);
+			output.FileLast = Stream.FileSize - (Stream.Sections.Count - 1) * (512 << SectionSize);
 			output.FlushData(FileData, StreamOffset);
+			BlockTables[HashTables[Stream.HashIndex].BlockIndex].Flags = NewFlags;
 			output.Close();
 			GC.Collect();
 		}
@@ -733,18 +735,18 @@ namespace MibeTra {
 				int tempLoopVar_I = 0;
 				int tempLoopVar_To = HashTables.Length - 1;
 				for (int i = tempLoopVar_I; i <= tempLoopVar_To; i++) {
-					HashTables[i].BlockTable = -1;
+					HashTables[i].BlockTable = OHashTable[i].BlockTable == -1 ? -1 : -2;
 				}
 			}
 
-			FileData.SetLength(0L);
+			FileData.SetLength(32L);
 
             int hashIndex;
 
 			foreach (MPQReader Each in Files) {
 				hashIndex = Each.HashIndex;
 				if ((Each.Flags & Flags.Exists) != 0) {
-					Stream = new MPQWriter(this, null, Each.Flags, SectionSize, Locale.Neutral, Compression.Implode, WaveLevel.High);
+					Stream = new MPQWriter(this, Each.FileName, Each.Flags, SectionSize, Locale.Neutral, Compression.Implode, WaveLevel.High);
 					HashTables[hashIndex] = OHashTable[hashIndex];
 					HashTables[hashIndex].BlockTable = BlockList.Count;
 					BlockData.FileOffset = (int)FileData.Length;
@@ -754,13 +756,16 @@ namespace MibeTra {
 					Stream.AutoFlush = false;
 					Stream.Sections.Clear();
 					Stream.Sections.AddRange(Each.Sections);
+					Stream.FileLast = Each.FileSize - (Each.Sections.Count - 1) * (512 << SectionSize);
 					Stream.FlushData(FileData, (int)FileData.Length);
+					BlockList.Add(BlockData);
 					Stream.Close();
 					Each.Close();
 				} else {
 					HashTables[hashIndex].BlockTable = -2;
 				}
 			}
+			BlockTables = BlockList.ToArray();
 			GC.Collect();
 		}
 	}
