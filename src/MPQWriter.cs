@@ -89,7 +89,7 @@ namespace MibeTra
 
 		protected virtual uint GetFileKey(int FileOffset)
 		{
-			string fileName = Path.GetFileName(this.FileName);
+			string fileName = Path.GetFileName(this.FileName?.Replace('\\', '/'));
 			uint num = Encryption.HashString(fileName, Encryption.HashType.Hash_FileKey);
 			bool flag = (this.Flags & Flags.ModKey) > (Flags)0U;
 			if (flag)

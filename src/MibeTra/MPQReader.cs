@@ -51,7 +51,7 @@ namespace MibeTra
 			if (FKey)
 			{
 				//파일 이름으로 키 설정
-				Key = Encryption.HashString(Path.GetFileName(FileName), Encryption.HashType.Hash_FileKey);
+				Key = Encryption.HashString(Path.GetFileName(FileName.Replace('\\', '/')), Encryption.HashType.Hash_FileKey);
 				if ((Flags & MibeTra.Flags.ModKey) != 0)
 				{
 					Key = (uint) ((unchecked((long) Key) + FileOffset) ^ FileSize);

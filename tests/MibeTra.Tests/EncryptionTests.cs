@@ -16,6 +16,18 @@ namespace MibeTra.Tests
 		}
 
 		[Fact]
+		public void FileKeyComesFromTheNameAfterTheLastBackslash()
+		{
+			TkMPQ MPQ = new TkMPQ(16);
+			MPQ.WriteFile("dir\\x.txt", Data.Text(100), Flags.Encrypted);
+			System.IO.MemoryStream Stream = new System.IO.MemoryStream();
+			MPQ.SaveMPQ(Stream);
+			byte[] Stored = Stream.ToArray()[32..(32 + Data.Text(100).Length)];
+			Encryption.DecryptData(ref Stored, Encryption.HashString("x.txt", Encryption.HashType.Hash_FileKey));
+			Assert.Equal(Data.Text(100), Stored);
+		}
+
+		[Fact]
 		public void HashStringGivesTheFormatsValues()
 		{
 			Assert.Equal(0x5F3DE859U, Encryption.HashString("(listfile)", Encryption.HashType.Hash_TableOffset));
