@@ -94,7 +94,7 @@ namespace MibeTra
 			bool flag = (this.Flags & Flags.ModKey) > (Flags)0U;
 			if (flag)
 			{
-				num = checked((uint)((long)this.FileSize ^ (long)unchecked((ulong)num + (ulong)((long)FileOffset))));
+				num = unchecked((uint)((long)this.FileSize ^ (long)((ulong)num + (ulong)((long)FileOffset))));
 			}
 			return num;
 		}
@@ -317,7 +317,7 @@ namespace MibeTra
 							this.ReadSection(i, intPtr, this.SectionSize);
 							intPtr += this.SectionSize;
 						}
-						this.ReadSection(i, intPtr, this.OffsetLast(this.FileSize));
+						this.ReadSection(i, intPtr, (this.Sections.Count - 1 == i) ? this.OffsetLast(this.FileSize) : this.SectionSize);
 						gCHandle.Free();
 						bool flag3 = num != this.FileSize;
 						if (flag3)
@@ -423,7 +423,7 @@ namespace MibeTra
 				this.Position = Math.Min(unchecked(this.Position + offset), this.Length);
 				break;
 			case SeekOrigin.End:
-				this.Position = Math.Max(unchecked(this.Length - offset), 0L);
+				this.Position = Math.Max(unchecked(this.Length + offset), 0L);
 				break;
 			}
 			return this.Position;
@@ -439,7 +439,7 @@ namespace MibeTra
 			}
 			else if (!closed)
 			{
-				int num = this.OffsetLength(checked((int)value));
+				int num = Math.Max(this.OffsetLength(checked((int)value)), 1);
 				checked
 				{
 					bool flag = num > this.Sections.Count;
@@ -467,7 +467,7 @@ namespace MibeTra
 							GC.Collect();
 						}
 					}
-					this.FileLast = this.OffsetLast(checked((int)value));
+					this.FileLast = value == 0L ? 0 : this.OffsetLast(checked((int)value));
 					this.ResizeSection(num - 1, this.FileLast);
 				}
 			}
@@ -485,7 +485,7 @@ namespace MibeTra
 				}
 				else
 				{
-					bool flag = count == 0;
+					bool flag = count == 0 | this.Position >= (long)this.FileSize;
 					if (flag)
 					{
 						result = 0;

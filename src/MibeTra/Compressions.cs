@@ -39,10 +39,10 @@ namespace MibeTra
 					IntPtr NullPtr = System.IntPtr.Zero;
 					int RetVal = 0;
 					StDecomp(NullPtr, ref RetVal, System.IntPtr.Zero, 0);
-				}
-				finally
-				{
 					tStorm = true;
+				}
+				catch (Exception)
+				{
 				}
 				
 			}
@@ -100,7 +100,7 @@ namespace MibeTra
 		public static Compression GetWaveCompression(ref byte[] ByteData)
 		{
 			
-			if (ByteData.Length < 24)
+			if (ByteData.Length < 36)
 			{
 				return Compression.Implode;
 			}
@@ -137,7 +137,7 @@ namespace MibeTra
 			
 			if (ByteData.Length < 24)
 			{
-				return 8;
+				return -1;
 			}
 			if (!Operators.CompareString(Encoding.ASCII.GetString(ByteData, 0, 4), "RIFF", false).Equals(0))
 			{

@@ -202,7 +202,7 @@ namespace MibeTra
 		{
 			checked
 			{
-				if (Closed)
+				if (Closed | FileSize == 0)
 				{
 					return new byte[0];
 				}
@@ -239,7 +239,7 @@ namespace MibeTra
 		{
 			checked
 			{
-				if (Closed)
+				if (Closed | FileSize == 0)
 				{
 					return;
 				}
@@ -313,7 +313,7 @@ namespace MibeTra
 						ReadSection(i, DestPtr, SectionSize);
 						DestPtr += SectionSize;
 					}
-					ReadSection(i, DestPtr, this.OffsetLast(FileSize));
+					ReadSection(i, DestPtr, (Sections.Count - 1 == i) ? this.OffsetLast(FileSize) : SectionSize);
 					
 					DestP.Free();
 					//Wave헤더로 받은 실제 파일크기만큼 배열을 조정
@@ -406,7 +406,7 @@ namespace MibeTra
 					Position = Math.Min(Position + offset, Length);
 					break;
 				case SeekOrigin.End:
-					Position = Math.Max(Length - offset, 0L);
+					Position = Math.Max(Length + offset, 0L);
 					break;
 			}
 			return Position;

@@ -214,8 +214,11 @@ namespace MibeTra {
 			FileNamer = DefaultNamer;
 
 			var Stream = new FileStream(FileName, FileMode.Open, FileAccess.Read);
-			OpenMPQ(Stream);
-			Stream.Close();
+			try {
+				OpenMPQ(Stream);
+			} finally {
+				Stream.Close();
+			}
 		}
 
         /// <summary>
@@ -293,6 +296,7 @@ namespace MibeTra {
 		public void SaveMPQ(string FileName) {
 			var Stream = new FileStream(FileName, FileMode.OpenOrCreate);
 			SaveMPQ(Stream);
+			Stream.SetLength(GetHeader(Stream) + ArchiveSize);
 
 			Stream.Flush();
 			Stream.Close();

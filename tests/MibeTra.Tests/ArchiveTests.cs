@@ -14,15 +14,18 @@ namespace MibeTra.Tests
 			TkMPQ MPQ = new TkMPQ(64);
 			MPQ.WriteFile("a.txt", Data.Text(3000, "a"), Flags.Compressed);
 			MPQ.WriteFile("dir\\b.txt", Data.Text(3000, "b"), Flags.Imploded | Flags.Encrypted);
-			MPQ.WriteFile("c.txt", Data.Text(50, "c"), Flags.Compressed | Flags.Encrypted | Flags.ModKey, Compression.Huffman, Locale.Korean);
+			// 이 이름의 키와 파일 옵셋의 합은 32비트를 넘는다
+			MPQ.WriteFile("37951717.txt", Data.Text(50, "c"), Flags.Compressed | Flags.Encrypted | Flags.ModKey, Compression.Huffman, Locale.Korean);
+			MPQ.WriteFile("empty.txt", new byte[0], Flags.Compressed);
 			MPQ.SaveMPQ(Path);
 
 			TkMPQ Opened = new TkMPQ(Path);
-			Assert.Equal(3, Opened.FileCount);
+			Assert.Equal(4, Opened.FileCount);
 			Assert.Equal(new FileInfo(Path).Length, Opened.ArchiveSize);
 			Assert.Equal(Data.Text(3000, "a"), Opened.GetFile("a.txt").ToArray());
 			Assert.Equal(Data.Text(3000, "b"), Opened.GetFile("dir\\b.txt").ToArray());
-			Assert.Equal(Data.Text(50, "c"), Opened.GetFile("c.txt", Locale.Korean).ToArray());
+			Assert.Equal(Data.Text(50, "c"), Opened.GetFile("37951717.txt", Locale.Korean).ToArray());
+			Assert.Empty(Opened.GetFile("empty.txt").ToArray());
 			Assert.InRange(Opened.GetFile("a.txt").CompSize, 1, Data.Text(3000, "a").Length - 1);
 			File.Delete(Path);
 		}
@@ -71,7 +74,7 @@ namespace MibeTra.Tests
 			Assert.Equal(Bytes, Writer.ToArray());
 
 			byte[] Part = new byte[20];
-			Writer.Seek(4085, SeekOrigin.Begin);
+			Writer.Seek(4085 - Bytes.Length, SeekOrigin.End);
 			Assert.Equal(20, Writer.Read(Part, 0, 20));
 			Assert.Equal(Bytes[4085..4105], Part);
 
@@ -81,6 +84,16 @@ namespace MibeTra.Tests
 			Assert.Equal(Bytes[..6000], Copy.ToArray());
 			Writer.Close();
 			Assert.Equal(Bytes[..6000], Data.Reopen(MPQ).GetFile("w.txt").ToArray());
+
+			// 섹션 크기의 배수인 파일의 끝에서 읽기, 크기 0으로 자르기
+			Writer = MPQ.CreateFile("x.txt", Flags.Compressed);
+			Writer.Write(Bytes, 0, 8192);
+			Assert.Equal(0, Writer.Read(Part, 0, 20));
+			Writer.SetLength(0);
+			Assert.Empty(Writer.ToArray());
+			Writer.Position = 0;
+			Writer.Write(Bytes, 0, 100);
+			Assert.Equal(Bytes[..100], Writer.ToArray());
 		}
 	}
 }

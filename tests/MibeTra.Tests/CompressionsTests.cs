@@ -1,3 +1,5 @@
+using System.IO;
+using System.Runtime.Loader;
 using Xunit;
 
 namespace MibeTra.Tests
@@ -19,6 +21,28 @@ namespace MibeTra.Tests
 		}
 
 		[Fact]
+		public void AStormDllThatCannotBeLoadedFallsBackToSComp()
+		{
+			byte[] Src = Data.Text(1000);
+			byte[] Packed = new byte[Src.Length];
+			System.Array.Resize(ref Packed, Compressions.Compress(ref Packed, ref Src, Compression.Implode, WaveLevel.High));
+			// 새로 불러온 어셈블리의 정적 생성자가 옆의 Storm.dll을 검사한다
+			string Storm = Path.Combine(System.AppContext.BaseDirectory, "Storm.dll");
+			File.WriteAllBytes(Storm, new byte[100]);
+			try
+			{
+				System.Type Fresh = new AssemblyLoadContext(null, true).LoadFromAssemblyPath(typeof(Compressions).Assembly.Location).GetType(typeof(Compressions).FullName);
+				object[] Args = { new byte[Src.Length], Packed };
+				Assert.Equal(Src.Length, Fresh.GetMethod("Decompress").Invoke(null, Args));
+				Assert.Equal(Src, Args[0]);
+			}
+			finally
+			{
+				File.Delete(Storm);
+			}
+		}
+
+		[Fact]
 		public void WaveHelpersReadTheRiffHeader()
 		{
 			byte[] Mono = Data.Wave(1, 100, 20);
@@ -36,7 +60,7 @@ namespace MibeTra.Tests
 
 			Assert.Equal(144, Compressions.GetWaveSize(ref Mono));
 			Assert.Equal(-1, Compressions.GetWaveSize(ref NotRiff));
-			Assert.Equal(8, Compressions.GetWaveSize(ref Short));
+			Assert.Equal(-1, Compressions.GetWaveSize(ref Short));
 
 			Assert.True(Compressions.CheckWave(Compression.WaveMono));
 			Assert.True(Compressions.CheckWave(Compression.WaveStreo));

@@ -84,7 +84,7 @@ namespace MibeTra.Tests
 			Assert.Equal(100, Reader.Read(Part, 0, 100));
 			Assert.Equal(Neutral[4050..4150], Part);
 			Assert.Equal(4150, Reader.Position);
-			Reader.Seek(10, SeekOrigin.End);
+			Reader.Seek(-10, SeekOrigin.End);
 			Assert.Equal(10, Reader.Read(Part, 0, 100));
 			Assert.Equal(0, Reader.Read(Part, 0, 100));
 

@@ -26,6 +26,14 @@ namespace MibeTra.Tests
 				Assert.InRange(System.BitConverter.ToInt16(M, i) - System.BitConverter.ToInt16(Mono, i), -600, 600);
 			Assert.Equal(Mono[..9044], MPQ.GetFile("l.wav").GetWaveArray());
 			Assert.InRange(MPQ.GetFile("s.wav").CompSize, 1, 12000);
+
+			// RIFF 크기가 마지막이 아닌 섹션에서 끝나는 파일
+			MPQWriter Writer = MPQ.CreateFile("t.wav", Flags.Compressed, Compression.WaveMono);
+			Writer.Write(Data.Wave(1, 9000, 3344), 0, 12388);
+			M = Writer.GetWaveArray();
+			Assert.Equal(9044, M.Length);
+			for (int i = 8192; i < 9044; i += 2)
+				Assert.InRange(System.BitConverter.ToInt16(M, i) - System.BitConverter.ToInt16(Mono, i), -600, 600);
 		}
 	}
 }
