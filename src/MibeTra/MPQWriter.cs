@@ -41,48 +41,43 @@ namespace MibeTra
 
 		protected internal virtual void FlushData(Stream Stream, int FileOffset)
 		{
-			bool flag = this.FileSize == 0;
-			if (!flag)
+			if (this.FileSize != 0)
 			{
 				uint fileKey = this.GetFileKey(FileOffset);
-				int[] array = new int[checked(this.Sections.Count + 1)];
-				int num = Compressions.CheckCompress(this.Flags) ? checked(array.Length * 4) : 0;
-				Stream.Position = (long)checked(FileOffset + num);
-				int num2 = checked(this.Sections.Count - 1);
-				for (int i = 0; i <= num2; i++)
+				int[] sectionOffsets = new int[checked(this.Sections.Count + 1)];
+				int offset = Compressions.CheckCompress(this.Flags) ? checked(sectionOffsets.Length * 4) : 0;
+				Stream.Position = checked(FileOffset + offset);
+				for (int i = 0; i <= this.Sections.Count - 1; i++)
 				{
-					array[i] = num;
-					byte[] array2 = this.Sections[i].ToArray();
-					bool closed = this.Closed;
-					if (closed)
+					sectionOffsets[i] = offset;
+					byte[] data = this.Sections[i].ToArray();
+					if (this.Closed)
 					{
 						this.Sections[i].Close();
 					}
-					bool flag2 = (this.Flags & Flags.Encrypted) > (Flags)0U;
-					if (flag2)
+					if ((this.Flags & Flags.Encrypted) != 0)
 					{
-						Encryption.EncryptData(ref array2, checked(fileKey + (uint)((ulong)i)));
+						Encryption.EncryptData(ref data, checked(fileKey + (uint)i));
 					}
-					Stream.Write(array2, 0, array2.Length);
-					num += array2.Length;
+					Stream.Write(data, 0, data.Length);
+					offset += data.Length;
 				}
 				GC.Collect();
 				if (!Compressions.CheckCompress(this.Flags))
 				{
 					return;
 				}
-				Stream.Position = (long)checked(FileOffset);
-				array[this.Sections.Count] = num;
-				byte[] array3 = (byte[])Array.CreateInstance(typeof(byte), array.Length * 4);
-				Buffer.BlockCopy(array, 0, array3, 0, array3.Length);
-				bool flag3 = (this.Flags & Flags.Encrypted) > (Flags)0U;
-				if (flag3)
+				Stream.Position = FileOffset;
+				sectionOffsets[this.Sections.Count] = offset;
+				byte[] offsetData = new byte[sectionOffsets.Length * 4];
+				Buffer.BlockCopy(sectionOffsets, 0, offsetData, 0, offsetData.Length);
+				if ((this.Flags & Flags.Encrypted) != 0)
 				{
-					Encryption.EncryptData(ref array3, checked(fileKey - 1U));
+					Encryption.EncryptData(ref offsetData, checked(fileKey - 1U));
 				}
-				Stream.Write(array3, 0, array3.Length);
+				Stream.Write(offsetData, 0, offsetData.Length);
 				Stream.Position = Stream.Length;
-				array3 = null;
+				offsetData = null;
 				GC.Collect();
 			}
 		}
@@ -90,13 +85,12 @@ namespace MibeTra
 		protected virtual uint GetFileKey(int FileOffset)
 		{
 			string fileName = Path.GetFileName(this.FileName?.Replace('\\', '/'));
-			uint num = Encryption.HashString(fileName, Encryption.HashType.Hash_FileKey);
-			bool flag = (this.Flags & Flags.ModKey) > (Flags)0U;
-			if (flag)
+			uint key = Encryption.HashString(fileName, Encryption.HashType.Hash_FileKey);
+			if ((this.Flags & Flags.ModKey) != 0)
 			{
-				num = unchecked((uint)((long)this.FileSize ^ (long)((ulong)num + (ulong)((long)FileOffset))));
+				key = unchecked((uint)((key + FileOffset) ^ this.FileSize));
 			}
-			return num;
+			return key;
 		}
 
 		protected int OffsetLength(int Value)
@@ -106,12 +100,11 @@ namespace MibeTra
 
 		protected int OffsetLast(int Vaule)
 		{
-			int num = checked(Vaule % this.SectionSize);
-			bool flag = num != 0;
+			int value = checked(Vaule % this.SectionSize);
 			int result;
-			if (flag)
+			if (value != 0)
 			{
-				result = num;
+				result = value;
 			}
 			else
 			{
@@ -123,8 +116,7 @@ namespace MibeTra
 		private void ReadSection(int Index, IntPtr Ptr, int Size)
 		{
 			GCHandle gCHandle = GCHandle.Alloc(this.Sections[Index].GetBuffer(), GCHandleType.Pinned);
-			bool flag = Compressions.SCompDecompress(Ptr, ref Size, gCHandle.AddrOfPinnedObject(), checked((int)this.Sections[Index].Length)) == 0;
-			if (flag)
+			if (Compressions.SCompDecompress(Ptr, ref Size, gCHandle.AddrOfPinnedObject(), checked((int)this.Sections[Index].Length)) == 0)
 			{
 				Marshal.Copy(this.Sections[Index].GetBuffer(), 0, Ptr, checked((int)this.Sections[Index].Length));
 			}
@@ -134,12 +126,12 @@ namespace MibeTra
 		private void WriteSection(int Index, IntPtr Ptr, int Size)
 		{
 			Compression compType = Compressions.CheckWave(this.CompType) & Index == 0 ? Compression.Implode : this.CompType;
-			int num = this.SectionSize;
+			int compSize = this.SectionSize;
 			this.Sections[Index].SetLength((long)this.SectionSize);
 			GCHandle gCHandle = GCHandle.Alloc(this.Sections[Index].GetBuffer(), GCHandleType.Pinned);
-			Compressions.SCompCompress(gCHandle.AddrOfPinnedObject(), ref num, Ptr, Size, checked((uint)compType), 0, checked((int)this.WaveLevel));
+			Compressions.SCompCompress(gCHandle.AddrOfPinnedObject(), ref compSize, Ptr, Size, checked((uint)compType), 0, checked((int)this.WaveLevel));
 			gCHandle.Free();
-			this.Sections[Index].SetLength((long)num);
+			this.Sections[Index].SetLength(compSize);
 		}
 
 		private void ResizeSection(int Index, int Size)
@@ -159,21 +151,19 @@ namespace MibeTra
 		{
 			get
 			{
-				bool flag = this.FileSize == 0;
 				int result;
-				if (flag)
+				if (this.FileSize == 0)
 				{
 					result = 0;
 				}
 				else
 				{
-					int num = Compressions.CheckCompress(this.Flags) ? checked((this.Sections.Count + 1) * 4) : 0;
-					int num2 = checked(this.Sections.Count - 1);
-					for (int i = 0; i <= num2; i++)
+					int size = Compressions.CheckCompress(this.Flags) ? checked((this.Sections.Count + 1) * 4) : 0;
+					for (int i = 0; i <= this.Sections.Count - 1; i++)
 					{
-						num = checked((int)unchecked((long)num + this.Sections[i].Length));
+						size = checked((int)(size + this.Sections[i].Length));
 					}
-					result = num;
+					result = size;
 				}
 				return result;
 			}
@@ -189,22 +179,18 @@ namespace MibeTra
 
 		public override void Close()
 		{
-			bool closed = this.Closed;
-			if (!closed)
+			if (!this.Closed)
 			{
 				this.Closed = true;
-				bool flag = this.AutoFlush & !this.Flushed;
-				if (flag)
+				if (this.AutoFlush & !this.Flushed)
 				{
 					this.Flush();
 				}
 				else
 				{
-					List<MemoryStream>.Enumerator enumerator = this.Sections.GetEnumerator();
-					while (enumerator.MoveNext())
+					foreach (MemoryStream ms in this.Sections)
 					{
-						MemoryStream current = enumerator.Current;
-						current.Close();
+						ms.Close();
 					}
 				}
 				this.Sections.Clear();
@@ -215,22 +201,19 @@ namespace MibeTra
 
 		public byte[] ToArray()
 		{
-			bool closed = this.Closed;
 			byte[] result;
-			if (closed)
+			if (this.Closed)
 			{
 				result = new byte[0];
 			}
 			else
 			{
-				bool flag = Compressions.CheckCompress(this.Flags);
-				if (flag)
+				if (Compressions.CheckCompress(this.Flags))
 				{
 					byte[] array = new byte[this.FileSize - 1 + 1];
 					GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
 					IntPtr intPtr = gCHandle.AddrOfPinnedObject();
-					int num = checked(this.Sections.Count - 2);
-					for (int i = 0; i <= num; i++)
+					for (int i = 0; i <= this.Sections.Count - 2; i++)
 					{
 						this.ReadSection(i, intPtr, this.SectionSize);
 						checked
@@ -252,26 +235,22 @@ namespace MibeTra
 
 		public void WriteTo(Stream Stream)
 		{
-			bool closed = this.Closed;
-			if (!closed)
+			if (!this.Closed)
 			{
-				bool flag = Compressions.CheckCompress(this.Flags);
-				if (flag)
+				if (Compressions.CheckCompress(this.Flags))
 				{
 					byte[] array = new byte[this.SectionSize - 1 + 1];
 					GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
 					IntPtr intPtr = gCHandle.AddrOfPinnedObject();
 					Stream.SetLength(checked(Stream.Length + (long)this.FileSize));
-					int num = checked(this.Sections.Count - 2);
-					int num2;
-					for (int i = 0; i <= num; i++)
+					for (int i = 0; i <= this.Sections.Count - 2; i++)
 					{
 						this.ReadSection(i, intPtr, this.SectionSize);
 						Stream.Write(array, 0, this.SectionSize);
 					}
-					num2 = this.OffsetLast(this.FileSize);
-					this.ReadSection(checked(this.Sections.Count - 1), intPtr, num2);
-					Stream.Write(array, 0, num2);
+					int length = this.OffsetLast(this.FileSize);
+					this.ReadSection(checked(this.Sections.Count - 1), intPtr, length);
+					Stream.Write(array, 0, length);
 					gCHandle.Free();
 					array = null;
 					GC.Collect();
@@ -285,44 +264,38 @@ namespace MibeTra
 
 		public byte[] GetWaveArray()
 		{
-			bool closed = this.Closed;
 			byte[] result;
-			if (closed)
+			if (this.Closed)
 			{
 				result = new byte[0];
 			}
 			else
 			{
-				bool flag = Compressions.CheckCompress(this.Flags) & this.FileSize > this.SectionSize;
-				if (flag)
+				if (Compressions.CheckCompress(this.Flags) & this.FileSize > this.SectionSize)
 				{
 					byte[] array = new byte[this.FileSize - 1 + 1];
 					GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
 					IntPtr intPtr = gCHandle.AddrOfPinnedObject();
-					int index = 0;
-					this.ReadSection(index, intPtr, this.SectionSize);
-					int num = Compressions.GetWaveSize(ref array);
-					bool flag2 = num == -1;
-					if (flag2)
+					this.ReadSection(0, intPtr, this.SectionSize);
+					int size = Compressions.GetWaveSize(ref array);
+					if (size == -1)
 					{
-						num = this.FileSize;
+						size = this.FileSize;
 					}
 					checked
 					{
 						intPtr += this.SectionSize;
-						int num2 = this.OffsetLength(num) - 2;
 						int i;
-						for (i = 1; i <= num2; i++)
+						for (i = 1; i <= this.OffsetLength(size) - 2; i++)
 						{
 							this.ReadSection(i, intPtr, this.SectionSize);
 							intPtr += this.SectionSize;
 						}
 						this.ReadSection(i, intPtr, (this.Sections.Count - 1 == i) ? this.OffsetLast(this.FileSize) : this.SectionSize);
 						gCHandle.Free();
-						bool flag3 = num != this.FileSize;
-						if (flag3)
+						if (size != this.FileSize)
 						{
-							Array.Resize<byte>(ref array, num);
+							Array.Resize<byte>(ref array, size);
 						}
 					}
 					GC.Collect();
@@ -330,15 +303,14 @@ namespace MibeTra
 				}
 				else
 				{
-					byte[] array2 = this.ToArray();
-					int waveSize = Compressions.GetWaveSize(ref array2);
-					bool flag4 = waveSize != -1;
-					if (flag4)
+					byte[] data = this.ToArray();
+					int waveSize = Compressions.GetWaveSize(ref data);
+					if (waveSize != -1)
 					{
-						Array.Resize<byte>(ref array2, waveSize);
+						Array.Resize<byte>(ref data, waveSize);
 					}
 					GC.Collect();
-					result = array2;
+					result = data;
 				}
 			}
 			return result;
@@ -375,8 +347,7 @@ namespace MibeTra
 
 		public override void Flush()
 		{
-			bool flag = this.Flushed;
-			if (!flag)
+			if (!this.Flushed)
 			{
 				this.Flushed = true;
 				BlockTable blockTable = default(BlockTable);
@@ -431,96 +402,85 @@ namespace MibeTra
 
 		public override void SetLength(long value)
 		{
-			bool closed = this.Closed;
-			if (!closed && !Compressions.CheckCompress(this.Flags))
+			if (!this.Closed && !Compressions.CheckCompress(this.Flags))
 			{
 				this.Sections[0].SetLength(value);
 				this.FileLast = checked((int)value);
 			}
-			else if (!closed)
+			else if (!this.Closed)
 			{
-				int num = Math.Max(this.OffsetLength(checked((int)value)), 1);
+				int sectionCount = Math.Max(this.OffsetLength(checked((int)value)), 1);
 				checked
 				{
-					bool flag = num > this.Sections.Count;
-					if (flag)
+					if (sectionCount > this.Sections.Count)
 					{
-						int num2 = this.Sections.Count;
-						int num4 = num - 1;
-						for (int i = num2; i <= num4; i++)
+						for (int i = this.Sections.Count; i <= sectionCount - 1; i++)
 						{
 							this.Sections.Add(new MemoryStream());
 						}
 					}
 					else
 					{
-						bool flag2 = num < this.Sections.Count;
-						if (flag2)
+						if (sectionCount < this.Sections.Count)
 						{
-							int num5 = num;
-							int num6 = this.Sections.Count - 1;
-							for (int j = num5; j <= num6; j++)
+							int lastIndex = this.Sections.Count - 1;
+							for (int j = sectionCount; j <= lastIndex; j++)
 							{
-								this.Sections[num].Close();
-								this.Sections.RemoveAt(num);
+								this.Sections[sectionCount].Close();
+								this.Sections.RemoveAt(sectionCount);
 							}
 							GC.Collect();
 						}
 					}
 					this.FileLast = value == 0L ? 0 : this.OffsetLast(checked((int)value));
-					this.ResizeSection(num - 1, this.FileLast);
+					this.ResizeSection(sectionCount - 1, this.FileLast);
 				}
 			}
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			bool closed = this.Closed;
 			checked
 			{
 				int result;
-				if (closed)
+				if (this.Closed)
 				{
 					result = 0;
 				}
 				else
 				{
-					bool flag = count == 0 | this.Position >= (long)this.FileSize;
-					if (flag)
+					if (count == 0 | this.Position >= this.FileSize)
 					{
 						result = 0;
 					}
 					else
 					{
-						bool flag2 = !Compressions.CheckCompress(this.Flags);
-						if (flag2)
+						if (!Compressions.CheckCompress(this.Flags))
 						{
 							this.Sections[0].Position = this.Position;
 							result = this.Sections[0].Read(buffer, offset, count);
-							this.Position += (long)result;
+							this.Position += result;
 						}
 						else
 						{
-							int num = (int)((this.Position + (long)count > (long)this.FileSize) ? ((long)this.FileSize - this.Position) : ((long)count));
-							int num2 = this.OffsetLength((int)(this.Position + (long)num)) - 1;
-							int num3 = (int)(this.Position / (long)this.SectionSize);
-							byte[] array = (byte[])Array.CreateInstance(typeof(byte), (num2 - num3 + 1) * this.SectionSize);
+							int size = (int)((this.Position + count > this.FileSize) ? (this.FileSize - this.Position) : count);
+							int lastIndex = this.OffsetLength((int)(this.Position + size)) - 1;
+							int firstIndex = (int)(this.Position / this.SectionSize);
+							byte[] array = new byte[(lastIndex - firstIndex + 1) * this.SectionSize];
 							GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
 							IntPtr intPtr = gCHandle.AddrOfPinnedObject();
-							int num4 = num3;
-							int num5 = num2 - 1;
-							for (int i = num4; i <= num5; i++)
+							for (int i = firstIndex; i <= lastIndex - 1; i++)
 							{
 								this.ReadSection(i, intPtr, this.SectionSize);
 								intPtr += this.SectionSize;
 							}
-							this.ReadSection(num2, intPtr, (this.Sections.Count - 1 == num2) ? this.OffsetLast(this.FileSize) : this.SectionSize);
+							this.ReadSection(lastIndex, intPtr, (this.Sections.Count - 1 == lastIndex) ? this.OffsetLast(this.FileSize) : this.SectionSize);
 							gCHandle.Free();
-							Array.Copy(array, this.Position % (long)this.SectionSize, buffer, (long)offset, (long)num);
-							this.Position += (long)num;
+							Array.Copy(array, this.Position % this.SectionSize, buffer, offset, size);
+							this.Position += size;
 							array = null;
 							GC.Collect();
-							result = num;
+							result = size;
 						}
 					}
 				}
@@ -530,52 +490,45 @@ namespace MibeTra
 
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			bool closed = this.Closed;
-			if (!closed)
+			if (!this.Closed)
 			{
-				bool flag = count == 0;
 				checked
 				{
-					if (!flag)
+					if (count != 0)
 					{
-						bool flag2 = !Compressions.CheckCompress(this.Flags);
-						if (flag2)
+						if (!Compressions.CheckCompress(this.Flags))
 						{
 							this.Sections[0].Position = this.Position;
 							this.Sections[0].Write(buffer, offset, count);
-							this.Position += (long)count;
+							this.Position += count;
 							this.FileLast = (int)this.Sections[0].Length;
 						}
 						else
 						{
-							int num = (int)(this.Position / (long)this.SectionSize);
-							int num2 = this.OffsetLength((int)(this.Position + (long)count)) - 1;
-							bool flag3 = this.Position + (long)count > (long)this.FileSize;
-							if (flag3)
+							int firstIndex = (int)(this.Position / this.SectionSize);
+							int lastIndex = this.OffsetLength((int)(this.Position + count)) - 1;
+							if (this.Position + count > this.FileSize)
 							{
-								this.SetLength(this.Position + (long)count);
+								this.SetLength(this.Position + count);
 							}
-							byte[] array = (byte[])Array.CreateInstance(typeof(byte), (num2 - num + 1) * this.SectionSize);
+							byte[] array = new byte[(lastIndex - firstIndex + 1) * this.SectionSize];
 							GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-							IntPtr value = gCHandle.AddrOfPinnedObject();
-							IntPtr ptr = value;
-							this.ReadSection(num, value, this.SectionSize);
-							bool flag4 = num < num2;
-							if (flag4)
+							IntPtr start = gCHandle.AddrOfPinnedObject();
+							IntPtr ptr = start;
+							this.ReadSection(firstIndex, start, this.SectionSize);
+							if (firstIndex < lastIndex)
 							{
-								this.ReadSection(num2, ptr + (num2 - num) * this.SectionSize, this.SectionSize);
+								this.ReadSection(lastIndex, ptr + (lastIndex - firstIndex) * this.SectionSize, this.SectionSize);
 							}
-							Array.Copy(buffer, (long)offset, array, this.Position % (long)this.SectionSize, (long)count);
-							int num3 = num;
-							int num4 = num2 - 1;
-							for (int i = num3; i <= num4; i++)
+							Array.Copy(buffer, offset, array, this.Position % this.SectionSize, count);
+							for (int i = firstIndex; i <= lastIndex - 1; i++)
 							{
 								this.WriteSection(i, ptr, this.SectionSize);
 								ptr += this.SectionSize;
 							}
-							this.WriteSection(num2, ptr, (num2 == this.Sections.Count - 1) ? this.OffsetLast(this.FileSize) : this.SectionSize);
+							this.WriteSection(lastIndex, ptr, (lastIndex == this.Sections.Count - 1) ? this.OffsetLast(this.FileSize) : this.SectionSize);
 							gCHandle.Free();
-							this.Position += (long)count;
+							this.Position += count;
 							array = null;
 							GC.Collect();
 						}
