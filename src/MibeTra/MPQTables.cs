@@ -37,7 +37,7 @@ namespace MibeTra
 			byte[] array = MPQTables.ReadTableBytes(Reader, Size);
 			GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
 			IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-			Encryption._DecryptData(addrOfPinnedObject, array.Length, 3283040112U);
+			Encryption._DecryptData(addrOfPinnedObject, array.Length, HashTableKey);
 			HashTable[] tables = MPQTables.GetTables<HashTable>(addrOfPinnedObject, Size);
 			gCHandle.Free();
 			array = null;
@@ -50,7 +50,7 @@ namespace MibeTra
 			byte[] array = MPQTables.ReadTableBytes(Reader, Size);
 			GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
 			IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
-			Encryption._DecryptData(addrOfPinnedObject, array.Length, 3968054179U);
+			Encryption._DecryptData(addrOfPinnedObject, array.Length, BlockTableKey);
 			BlockTable[] tables = MPQTables.GetTables<BlockTable>(addrOfPinnedObject, Size);
 			gCHandle.Free();
 			array = null;
@@ -75,16 +75,13 @@ namespace MibeTra
 
 		private static TableType[] GetTables<TableType>(IntPtr BufPtr, int Size)
 		{
-			TableType[] array = (TableType[])Array.CreateInstance(typeof(TableType), Size);
-			int num = Size - 1;
-			int num3;
+			TableType[] array = new TableType[Size];
 			checked
 			{
-				for (int i = 0; i <= num; i++)
+				for (int i = 0; i <= Size - 1; i++)
 				{
-					array[i] = Conversions.ToGenericParameter<TableType>(RuntimeHelpers.GetObjectValue(Marshal.PtrToStructure(BufPtr, typeof(TableType))));
-					num3 = 16;
-					BufPtr += num3;
+					array[i] = Marshal.PtrToStructure<TableType>(BufPtr);
+					BufPtr += 16;
 				}
 			}
 			return array;
@@ -98,7 +95,7 @@ namespace MibeTra
 				GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
 				IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
 				MPQTables.SetTables<HashTable>(addrOfPinnedObject, Tables);
-				Encryption._EncryptData(gCHandle.AddrOfPinnedObject(), array.Length, 3283040112U);
+				Encryption._EncryptData(gCHandle.AddrOfPinnedObject(), array.Length, HashTableKey);
 				gCHandle.Free();
 				Writer.Write(array);
 				array = null;
@@ -114,7 +111,7 @@ namespace MibeTra
 				GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
 				IntPtr addrOfPinnedObject = gCHandle.AddrOfPinnedObject();
 				MPQTables.SetTables<BlockTable>(addrOfPinnedObject, Tables);
-				Encryption._EncryptData(gCHandle.AddrOfPinnedObject(), array.Length, 3968054179U);
+				Encryption._EncryptData(gCHandle.AddrOfPinnedObject(), array.Length, BlockTableKey);
 				gCHandle.Free();
 				Writer.Write(array);
 				array = null;
@@ -124,13 +121,10 @@ namespace MibeTra
 
 		public static void SetTables<TableType>(IntPtr BufPtr, TableType[] Tables)
 		{
-			int num = checked(Tables.Length - 1);
-			int num4;
-			for (int i = 0; i <= num; i++)
+			for (int i = 0; i <= Tables.Length - 1; i++)
 			{
 				Marshal.StructureToPtr<TableType>(Tables[i], BufPtr, false);
-				num4 = 16;
-				BufPtr += num4;
+				BufPtr += 16;
 			}
 		}
 	}
