@@ -153,12 +153,12 @@ namespace MibeTra
 		
 		public static bool CheckWave(Compression Comp)
 		{
-			return ((uint) (Comp & (Compression.WaveMono | Compression.WaveStreo))).Equals(0) == false;
+			return (Comp & (Compression.WaveMono | Compression.WaveStreo)) != 0;
 		}
 		
 		public static bool CheckCompress(Flags FileFlags)
 		{
-			return ((uint) (FileFlags & (Flags.Compressed | Flags.Imploded))).Equals(0) == false;
+			return (FileFlags & (Flags.Compressed | Flags.Imploded)) != 0;
 		}
 	}
 }
