@@ -21,7 +21,7 @@ namespace MibeTra
 		
 		static Encryption()
 		{
-			dwCryptTable = (uint[]) Utils.CopyArray((Array) dwCryptTable, new uint[1281]);
+			dwCryptTable = new uint[1281];
 			uint index;
 			uint seed = 1048577U;
 			index = 0U;

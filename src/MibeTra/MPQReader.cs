@@ -112,7 +112,7 @@ namespace MibeTra
 				Buffer.BlockCopy(ByteData, 0, SectionOffset, 0, ByteData.Length);
 				//포인터를 배열화
 				
-				ByteData = (byte[]) Array.CreateInstance(typeof(byte), SectionSize);
+				ByteData = new byte[SectionSize];
 				//배열 초기화
 				
 				i = FileOffset + SectionOffset[0];
@@ -445,7 +445,7 @@ namespace MibeTra
 				int size = Convert.ToInt32(((Position + count) > FileSize ? FileSize - Position : count));
 				int lastIndex = OffsetLength((int)(Position + size)) - 1;
 				int firstIndex = (int)(Position / SectionSize);
-				byte[] data = (byte[]) System.Array.CreateInstance(typeof(byte), (lastIndex - firstIndex + 1) * SectionSize);
+				byte[] data = new byte[(lastIndex - firstIndex + 1) * SectionSize];
 				GCHandle g = GCHandle.Alloc(data, GCHandleType.Pinned);
 				IntPtr d = g.AddrOfPinnedObject();
 				for (int i = firstIndex; i <= lastIndex - 1; i++)
