@@ -380,12 +380,10 @@ namespace MibeTra {
         /// <param name="Locale">파일의 로케일</param>
 		public int FindFile(string FileName, Locale Locale = MibeTra.Locale.English) {
 			HashTable HashData;
-			int FileIndex;
 			uint HashA;
 			uint HashB;
 
 			uint SearchIndex = (uint)(Encryption.HashString(FileName, Encryption.HashType.Hash_TableOffset) % (ulong)HashTables.Length);
-			FileIndex = -1;
 			HashA = Encryption.HashString(FileName, Encryption.HashType.Hash_Name_A);
 			HashB = Encryption.HashString(FileName, Encryption.HashType.Hash_Name_B);
 			{
@@ -733,7 +731,7 @@ namespace MibeTra {
 			Files = GetFiles(Listfiles);
 
 			HashTable[] OHashTable = HashTables;
-			HashTables = (HashTable[])Array.CreateInstance(typeof(HashTable), OHashTable.Length);
+			HashTables = new HashTable[OHashTable.Length];
 
 			{
 				int tempLoopVar_I = 0;
